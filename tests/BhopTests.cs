@@ -39,8 +39,7 @@ public class BhopTests
     {
         Load("[Auto Bhop]", "AutoBhop = true", "AutoBhopSpeedGain = 0.5");
 
-        Run("move 0 1", "wait 0.5", "hold", "wait 2.1");
-
+        Assert.Contains("<color=#7fe0ff>(auto)</color>", Run("move 0 1", "wait 0.5", "hold", "wait 2.1"));
         Assert.Equal(3, Bhop.Chain);
         Assert.True(Bhop.ChainIsAuto);
         Assert.Equal(6.48f, Bhop.Speed, 0.001f);
