@@ -14,7 +14,7 @@ public class AudioClip : Object
     public float length { get; }
 }
 
-public class AudioSource : Behaviour
+public class AudioSource : Component
 {
     public bool playOnAwake { get; set; }
     public bool loop { get; set; }
@@ -23,7 +23,7 @@ public class AudioSource : Behaviour
     public bool ignoreListenerPause { get; set; }
     public AudioClip clip { get; set; }
     public bool isPlaying { get; private set; }
-    public bool isPaused { get; private set; }
+    private bool _paused;
 
     public void Play() => Set("Play", true, false);
 
@@ -31,12 +31,12 @@ public class AudioSource : Behaviour
 
     public void Pause() => Set("Pause", false, isPlaying);
 
-    public void UnPause() => Set("UnPause", isPlaying || isPaused, false);
+    public void UnPause() => Set("UnPause", isPlaying || _paused, false);
 
     private void Set(string action, bool playing, bool paused)
     {
         isPlaying = playing;
-        isPaused = paused;
+        _paused = paused;
         Console.WriteLine($"[Audio] {action} {clip?.name} (volume {volume:0.00})");
     }
 }

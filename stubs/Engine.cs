@@ -54,11 +54,7 @@ public class Component : Object
     public GameObject gameObject { get; internal set; }
 }
 
-public class Behaviour : Component
-{
-}
-
-public class MonoBehaviour : Behaviour
+public class MonoBehaviour : Component
 {
     /// <summary>Runs the routine to its first yield now, then resumes it once a frame.</summary>
     public void StartCoroutine(IEnumerator routine)

@@ -19,6 +19,8 @@ public class PlayerMovement : MonoBehaviour
     /// <summary>Upward speed of a jump: about 1 s in the air.</summary>
     private const float JumpSpeed = Engine.Gravity / 2f;
 
+    // The plugin reads and writes these by name.
+#pragma warning disable CS0169, CS0414
     private Rigidbody _rig;
     private Player _player;
     private float _sprintSpeed = 6f;
@@ -27,6 +29,7 @@ public class PlayerMovement : MonoBehaviour
     private bool _hasInheritedVel;
     private float _groundAngle;
     private float _jumpAngle = 45f;
+#pragma warning restore CS0169, CS0414
 
     public bool Grounded { get; private set; }
     public bool OnBoat { get; set; }

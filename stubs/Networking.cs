@@ -10,7 +10,7 @@ namespace UnityEngine.Networking;
 
 public class UnityWebRequest : IDisposable
 {
-    public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+    public enum Result { InProgress, Success, ConnectionError, DataProcessingError }
 
     private readonly string _uri;
     private readonly AudioType _type;
