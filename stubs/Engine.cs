@@ -138,7 +138,8 @@ public static class Engine
     /// <summary>Runs frames for the given seconds.</summary>
     public static void Run(float seconds)
     {
-        for (int i = 0; i < Math.Round(seconds / Time.fixedDeltaTime); i++)
+        int frames = (int)Math.Round(seconds / Time.fixedDeltaTime);
+        for (int i = 0; i < frames; i++)
         {
             Frame();
         }
