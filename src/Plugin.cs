@@ -126,17 +126,17 @@ public class Plugin : BaseUnityPlugin
 
         // The expected 5 are distinct methods: GroundCheck, Jump, Move (prefix and postfix count
         // once), GetMeleeBonuses and GetRangedBonuses.
-        int configurePatched = 0;
+        int patched = 0;
         foreach (System.Reflection.MethodBase m in harmony.GetPatchedMethods())
         {
-            configurePatched++;
+            patched++;
         }
 
-        if (configurePatched < 5)
+        if (patched < 5)
         {
-            Log.LogError($"Only {configurePatched} of 5 game methods got patched - some features won't work. The game probably updated.");
+            Log.LogError($"Only {patched} of 5 game methods got patched - some features won't work. The game probably updated.");
         }
 
-        Log.LogInfo($"{Name} {Version} loaded ({configurePatched} methods patched)");
+        Log.LogInfo($"{Name} {Version} loaded ({patched} methods patched)");
     }
 }
