@@ -240,7 +240,6 @@ public static class Bhop
             return;
         }
 
-        float now = Time.time;
         // The 0.01 floor keeps every later division by SprintSpeed finite.
         SprintSpeed = Mathf.Max(0.01f, SprintSpeedRef(__instance));
         Vector3 vel = Flat(rig.linearVelocity);
@@ -283,7 +282,7 @@ public static class Bhop
         }
 
         _leftGround = false;
-        _jumpTime = now;
+        _jumpTime = Time.time;
         BhopController.OnHop(Chain, _autoHop);
     }
 
