@@ -110,7 +110,7 @@ public static class Engine
     public static void Frame()
     {
         Time.frameCount++;
-        Component[] live = Objects.ToArray().SelectMany(o => o.Components).ToArray();
+        Component[] live = Objects.SelectMany(o => o.Components).ToArray();
         Call(live, "FixedUpdate");
         foreach (Rigidbody body in live.OfType<Rigidbody>())
         {
